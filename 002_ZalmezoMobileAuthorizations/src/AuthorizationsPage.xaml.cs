@@ -183,13 +183,13 @@ namespace Zalmezo.Mobile.Authorizations
                     );
 
                     // History omits the state filter and lists requests in every workflow state.
-                    // Otherwise only those awaiting validation are shown.
+                    // Otherwise only those awaiting authorization are shown.
                     if (!history)
                     {
                         zalmezoFilterParameters.filters.Add
                         (
                             nameof(ZalmezoAuthorizations.ModStateId),
-                            new ZalmezoFilter(ZalmezoConsts.ZalmezoAuthorizationsWorkflowStates.Validation)
+                            new ZalmezoFilter(ZalmezoConsts.ZalmezoAuthorizationsWorkflowStates.State_1_AuthorizationRequested)
                         );
                     }
 

@@ -32,7 +32,7 @@ namespace Zalmezo.Mobile.Authorizations
         protected ZalmezoCallParameters zalmezoCallParameters = ZalmezoCallParameters.GetInstance();
         protected HttpClient httpClient = new HttpClient();
         protected int? versionClient = 1;
-        protected string baseUrl = "https://demo.example/WebApi/";
+        protected string baseUrl = BuildConfigurations.BaseUrl;
 
         public BasePage()
 		{

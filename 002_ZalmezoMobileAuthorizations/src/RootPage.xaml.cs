@@ -119,7 +119,7 @@ namespace Zalmezo.Mobile.Authorizations
             if (inputNotifications != null && inputNotifications.Count > 0)
             {
                 ZalmezoNotificationInputData inputNotificationClickedData = new ZalmezoNotificationInputData();
-                inputNotificationClickedData.baseUrl = "https://notifications.example/WebApi/";
+                inputNotificationClickedData.baseUrl = BuildConfigurations.NotificationsUrl;
                 inputNotificationClickedData.notifications = inputNotifications;
                 ZalmezoNotificationOutputData zalmezoNotificationOutputNotificationData = await zalmezoNotificationApi.ZalmezoSetNotificationsDisplayed(inputNotificationClickedData);
                 // On a null result or any non-OK status the list is kept, so the same
@@ -134,7 +134,7 @@ namespace Zalmezo.Mobile.Authorizations
             if (inputNotifications != null && inputNotifications.Count > 0)
             {
                 ZalmezoNotificationInputData inputNotificationClickedData = new ZalmezoNotificationInputData();
-                inputNotificationClickedData.baseUrl = "https://notifications.example/WebApi/";
+                inputNotificationClickedData.baseUrl = BuildConfigurations.NotificationsUrl;
                 inputNotificationClickedData.notifications = inputNotifications;
                 ZalmezoNotificationOutputData zalmezoNotificationOutputNotificationData = await zalmezoNotificationApi.ZalmezoSetNotificationsClicked(inputNotificationClickedData);
                 if (zalmezoNotificationOutputNotificationData != null && zalmezoNotificationOutputNotificationData.statusCode == System.Net.HttpStatusCode.OK)

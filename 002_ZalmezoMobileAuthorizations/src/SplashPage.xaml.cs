@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Zalmezo.Mobile.Helper;
-using Zalmezo.Mobile.Authorizations.ViewModels;
 
 namespace Zalmezo.Mobile.Authorizations
 {

@@ -11,7 +11,7 @@ namespace Zalmezo.Mobile.Helper
         #region PROPERTY
         public int Id { get; set; }
 
-        public Guid Zennedex_Guid { get; set; }
+        public Guid Kbs_Guid { get; set; }
 
         public string Cod_Utente { get; set; }
 

@@ -19,7 +19,7 @@ namespace Zalmezo.Mobile.Helper
             {
                 zalmezoUser = new ZalmezoUser();
                 zalmezoUser.Id = user.Id;
-                zalmezoUser.Zennedex_Guid = user.Zennedex_Guid;
+                zalmezoUser.Kbs_Guid = user.Kbs_Guid;
                 zalmezoUser.Cod_Utente = user.Cod_Utente;
                 zalmezoUser.Email = user.Email;
                 zalmezoUser.Nominativo = user.Nominativo;
@@ -40,7 +40,7 @@ namespace Zalmezo.Mobile.Helper
             {
                 zalmezoUsers = new ZalmezoUsers();
                 zalmezoUsers.Id = user.Id;
-                zalmezoUsers.Zennedex_Guid = user.Zennedex_Guid;
+                zalmezoUsers.Kbs_Guid = user.Kbs_Guid;
                 zalmezoUsers.Cod_Utente = user.Cod_Utente;
                 zalmezoUsers.Email = user.Email;
                 zalmezoUsers.Nominativo = user.Nominativo;
