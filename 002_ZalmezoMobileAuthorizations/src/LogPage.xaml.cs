@@ -24,7 +24,7 @@ namespace Zalmezo.Mobile.Authorizations
 
             className = ZalmezoUtils.GetTypeName(typeof(LogPage));
 
-            webApiUrl = ZalmezoUrlUtils.BuildUrlApi(baseUrl, "Zennedex_EventLogs", "InsertListLog");
+            webApiUrl = ZalmezoUrlUtils.BuildUrlApi(baseUrl, ZalmezoConsts.ZalmezoController_Kbs_EventLogs, "InsertListLog");
 
             list = new List<ZalmezoLogs>();
         }

@@ -65,6 +65,11 @@ namespace Zalmezo.Mobile.Phone
             return error == null ? screen : error + Environment.NewLine + screen;
         }
 
+        /// <summary>
+        /// Runs code on the phone's main thread, as the app's own code runs, and waits for it.
+        /// </summary>
+        public T Run<T>(Func<T> function) => mainThread.Run(function);
+
         private string Command(string[] words, string argument)
         {
             Page page = Leaf();
