@@ -1,26 +1,25 @@
 // Stand-in for the phone's main (UI) thread: one thread that runs what is posted to it, in order,
-// and counts the work still under way (posted callbacks, async void handlers, HTTP requests), so
-// that the phone can wait for the app to settle before it shows the screen.
+// and counts the work still under way (posted callbacks, async void handlers, HTTP requests, tasks
+// queued to the thread pool), so that the phone can wait for the app to settle before it shows the
+// screen.
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Threading;
 
 namespace Zalmezo.Mobile.Phone
 {
-    public class MainThread : SynchronizationContext, IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    public class MainThread : SynchronizationContext
     {
         private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         private readonly Thread thread;
         private int pending;
         private int operations;
-        private static int requests;
-        private static IDisposable subscription;
+        private static readonly HandedOffWork handedOff = new HandedOffWork();
 
         public MainThread()
         {
-            subscription ??= DiagnosticListener.AllListeners.Subscribe(this);
             using (ExecutionContext.SuppressFlow())
             {
                 thread = new Thread(Loop) { IsBackground = true, Name = "main" };
@@ -84,8 +83,8 @@ namespace Zalmezo.Mobile.Phone
         public void Run(Action action) => Run(() => { action(); return 0; });
 
         /// <summary>
-        /// Waits until nothing is queued, no async void handler is running and no HTTP request is
-        /// in flight, and that has held for a short while.
+        /// Waits until nothing is queued, no async void handler is running and no work handed off
+        /// the main thread is under way, and that has held for a short while.
         /// </summary>
         public void WaitIdle(int timeoutMilliseconds = 30000)
         {
@@ -94,7 +93,7 @@ namespace Zalmezo.Mobile.Phone
             while (quiet.ElapsedMilliseconds < 150 && total.ElapsedMilliseconds < timeoutMilliseconds)
             {
                 Thread.Sleep(10);
-                if (Volatile.Read(ref pending) > 0 || Volatile.Read(ref operations) > 0 || Volatile.Read(ref requests) > 0)
+                if (Volatile.Read(ref pending) > 0 || Volatile.Read(ref operations) > 0 || handedOff.Count > 0)
                 {
                     quiet.Restart();
                 }
@@ -123,29 +122,56 @@ namespace Zalmezo.Mobile.Phone
 
         public override SynchronizationContext CreateCopy() => this;
 
-        void IObserver<DiagnosticListener>.OnNext(DiagnosticListener listener)
+        /// <summary>
+        /// Counts the work that the app hands off the main thread and that is not done yet: the
+        /// HTTP requests, from the app's call to HttpClient.SendAsync, on the calling thread, until
+        /// the response and its content are in (the handler's own diagnostic events come only once
+        /// a new client's handler is set up on the thread pool), and the tasks that the main thread
+        /// queues to the thread pool, such as the local database's calls, until they have run.
+        /// </summary>
+        private class HandedOffWork : EventListener
         {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-            {
-                listener.Subscribe(this);
-            }
-        }
+            private readonly ConcurrentDictionary<int, bool> tasks = new ConcurrentDictionary<int, bool>();
+            private int requests;
 
-        void IObserver<KeyValuePair<string, object>>.OnNext(KeyValuePair<string, object> value)
-        {
-            if (value.Key == "System.Net.Http.Request")
-            {
-                Interlocked.Increment(ref requests);
-            }
-            else if (value.Key == "System.Net.Http.Response")
-            {
-                Interlocked.Decrement(ref requests);
-            }
-        }
+            public int Count => Volatile.Read(ref requests) + tasks.Count;
 
-        void IObserver<DiagnosticListener>.OnCompleted() { }
-        void IObserver<DiagnosticListener>.OnError(Exception error) { }
-        void IObserver<KeyValuePair<string, object>>.OnCompleted() { }
-        void IObserver<KeyValuePair<string, object>>.OnError(Exception error) { }
+            protected override void OnEventSourceCreated(EventSource source)
+            {
+                if (source.Name == "System.Net.Http")
+                {
+                    EnableEvents(source, EventLevel.Informational);
+                }
+                else if (source.Name == "System.Threading.Tasks.TplEventSource")
+                {
+                    // TaskTransfer | Tasks | TaskStops: a task queued to a scheduler, and done.
+                    EnableEvents(source, EventLevel.Informational, (EventKeywords)0x43);
+                }
+            }
+
+            protected override void OnEventWritten(EventWrittenEventArgs data)
+            {
+                switch (data.EventName)
+                {
+                    case "RequestStart":
+                        Interlocked.Increment(ref requests);
+                        break;
+                    case "RequestStop":
+                        Interlocked.Decrement(ref requests);
+                        break;
+                    case "TaskScheduled":
+                        if (SynchronizationContext.Current is MainThread)
+                        {
+                            tasks.TryAdd(TaskId(data), true);
+                        }
+                        break;
+                    case "TaskCompleted":
+                        tasks.TryRemove(TaskId(data), out _);
+                        break;
+                }
+            }
+
+            private static int TaskId(EventWrittenEventArgs data) => (int)data.Payload[data.PayloadNames.IndexOf("TaskID")];
+        }
     }
 }
