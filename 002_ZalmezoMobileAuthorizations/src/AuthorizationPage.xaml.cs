@@ -171,7 +171,8 @@ namespace Zalmezo.Mobile.Authorizations
             try
             {
                 ZalmezoLog.LogStart(className, methodName);
-                IsRefreshing = true;
+                // IsRefreshing is not set here: setting it makes the RefreshView run RefreshCommand,
+                // and that GetRecord could answer after this call and show the record as it was.
 
                 // The URL is rebuilt on each call because it includes the action id.
                 executeWorkflowUrl = ZalmezoUrlUtils.BuildUrlExecuteWorkflow(baseUrl, "Bon_Sic_DocumentiAutorizzazioni", actionId);
