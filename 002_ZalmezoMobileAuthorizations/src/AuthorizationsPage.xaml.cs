@@ -341,9 +341,11 @@ namespace Zalmezo.Mobile.Authorizations
             // Next page is requested when the appearing row is within five of the last loaded row,
             // no refresh is running, and the server reports more items. For example, with 20 rows
             // loaded and 45 in total, row index 14 gives 15 + 5 = 20 >= 20, so the next page is
-            // fetched.
+            // fetched. The refreshing flag stays raised until Page ends, so rows that appear
+            // meanwhile request no further page.
             if (!isRefreshing && (linesPerPage + 5) >= authorizations.Count && authorizations.Count < totalItems)
             {
+                IsRefreshing = true;
                 currentPage = currentPage + 1;
                 await Page(true);
             }

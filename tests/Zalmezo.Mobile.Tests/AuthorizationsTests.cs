@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Xamarin.Forms;
 using Xunit;
 using Zalmezo.Mobile.Helper;
+using Zalmezo.WebApi;
 
 namespace Zalmezo.Mobile.Tests
 {
@@ -26,6 +29,23 @@ namespace Zalmezo.Mobile.Tests
             Assert.Equal(16, rows.Length);
             Assert.All(rows, r => Assert.Contains("AuthorizationRequested", r));
             Assert.DoesNotContain(rows, r => r.Contains("DOC-0122"));
+        }
+
+        [Fact]
+        public void RowsThatAppearTogetherLoadOnlyTheNextPage()
+        {
+            using Phone.Phone phone = Setup.SignIn("mario", "mario123", out _);
+            Setup.Store.Authorizations.AddRange(Setup.Store.Authorizations.Select(r => { ZalmezoAuthorizations copy = Store.Answer(r); copy.Kbs_Guid = Guid.NewGuid(); return copy; }).ToList());
+            phone.Do("refresh");
+            phone.Run(() =>
+            {
+                ListView list = ((NavigationPage)((MasterDetailPage)phone.App.MainPage).Detail).CurrentPage.FindByName<ListView>("listView");
+                List<Cell> cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems.ToList();
+                cells.Skip(10).ToList().ForEach(list.SendCellAppearing);
+                return 0;
+            });
+            Assert.Equal(30, Rows(phone.Do("")).Length);
+            Assert.Equal(32, Rows(phone.Do("scroll")).Length);
         }
 
         [Fact]
