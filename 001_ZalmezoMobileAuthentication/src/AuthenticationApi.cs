@@ -288,6 +288,8 @@ namespace Zalmezo.Mobile.Authentication {
         }
       } catch (Exception e) {
         ZalmezoLog.LogException(className, methodName, e);
+        result.statusCode = HttpStatusCode.InternalServerError;
+        result.message = e.Message;
       } finally {
         ZalmezoLog.LogEnd(className, methodName, result);
       }

@@ -133,6 +133,7 @@ namespace Zalmezo.Mobile.Tests
             input.baseUrl = Setup.BaseUrl + "api/";
             Assert.Equal(HttpStatusCode.InternalServerError, (await api.ZalmezoAuthentication(input)).statusCode);
             input.baseUrl = $"http://127.0.0.1:{Setup.FreePort()}/";
+            Assert.Equal(HttpStatusCode.InternalServerError, (await api.ZalmezoLogout(input)).statusCode);
             input.password = " ";
             Assert.Equal((HttpStatusCode)1001, (await api.ZalmezoAuthentication(input)).statusCode);
             ZalmezoAuthenticationOutputData output = await api.ZalmezoAuthentication(null);
