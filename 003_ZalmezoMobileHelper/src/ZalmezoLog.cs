@@ -303,12 +303,12 @@ namespace Zalmezo.Mobile.Helper
         {
             if (log != null)
             {
-                // One fixed file in local app data. The writer opens it without append, so each
-                // call overwrites the previous entry.
+                // One fixed file in local app data. The writer appends, so each call adds its
+                // entry after the previous ones.
                 string fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "temp.txt");
 
-                // Create a file to write to.
-                using (StreamWriter ofilec = new StreamWriter(fileName))
+                // Create the file, or add to it.
+                using (StreamWriter ofilec = new StreamWriter(fileName, true))
                 {
                     ofilec.WriteLine(log.LogDescription);
                     ofilec.WriteLine(log.LogLevel.ToString());

@@ -94,13 +94,15 @@ namespace Zalmezo.Mobile.Tests
         }
 
         [Fact]
-        public void FileLogWritesItsEntryToTempTxt()
+        public void FileLogAddsEachEntryToTempTxt()
         {
             string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "temp.txt");
+            File.Delete(file);
             ZalmezoLog.LogFileDebug("C", "m", "written");
-            Assert.StartsWith("Debug C - m: written", File.ReadAllText(file));
             ZalmezoLog.LogFileException("C", "m", new Exception("failed"));
-            Assert.StartsWith("Error in C - m: failed" + Environment.NewLine + "0", File.ReadAllText(file));
+            string text = File.ReadAllText(file);
+            Assert.StartsWith("Debug C - m: written", text);
+            Assert.Contains(Environment.NewLine + "Error in C - m: failed" + Environment.NewLine + "0", text);
         }
     }
 }
