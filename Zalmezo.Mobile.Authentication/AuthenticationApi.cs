@@ -90,11 +90,11 @@ namespace Zalmezo.Mobile.Authentication {
                         result.statusCode = HttpStatusCode.OK;
                       } else {
                         result.statusCode = HttpStatusCode.BadRequest;
-                        result.message = "Code error";
+                        result.message = ZalmezoConsts.ZalmezoError_CodeError;
                       }
                     } else {
                       result.statusCode = HttpStatusCode.BadRequest;
-                      result.message = "Code error";
+                      result.message = ZalmezoConsts.ZalmezoError_CodeError;
                     }
                   } else {
                     if (httpResponseMessage.StatusCode == HttpStatusCode.NotFound) {
@@ -107,7 +107,7 @@ namespace Zalmezo.Mobile.Authentication {
                   }
                 } else {
                   result.statusCode = HttpStatusCode.BadRequest;
-                  result.message = "Code error";
+                  result.message = ZalmezoConsts.ZalmezoError_CodeError;
                   ZalmezoLog.LogDebug(className, methodName, "requestData = null");
                 }
               } else {
@@ -115,7 +115,7 @@ namespace Zalmezo.Mobile.Authentication {
               }
             } else {
               result.statusCode = HttpStatusCode.BadRequest;
-              result.message = "Code error";
+              result.message = ZalmezoConsts.ZalmezoError_CodeError;
               ZalmezoLog.LogDebug(className, methodName, "url = null");
             }
           } else {
@@ -123,7 +123,7 @@ namespace Zalmezo.Mobile.Authentication {
           }
         } else {
           result.statusCode = HttpStatusCode.BadRequest;
-          result.message = "Code error";
+          result.message = ZalmezoConsts.ZalmezoError_CodeError;
           ZalmezoLog.LogDebug(className, methodName, "inputData = null");
         }
       } catch (Exception e) {
@@ -183,11 +183,11 @@ namespace Zalmezo.Mobile.Authentication {
                       result.statusCode = HttpStatusCode.OK;
                     } else {
                       result.statusCode = HttpStatusCode.BadRequest;
-                      result.message = "Code error";
+                      result.message = ZalmezoConsts.ZalmezoError_CodeError;
                     }
                   } else {
                     result.statusCode = HttpStatusCode.BadRequest;
-                    result.message = "Code error";
+                    result.message = ZalmezoConsts.ZalmezoError_CodeError;
                   }
                 } else {
                   if (httpResponseMessage.StatusCode == HttpStatusCode.NotFound) {
@@ -200,7 +200,7 @@ namespace Zalmezo.Mobile.Authentication {
                 }
               } else {
                 result.statusCode = HttpStatusCode.BadRequest;
-                result.message = "Code error";
+                result.message = ZalmezoConsts.ZalmezoError_CodeError;
                 ZalmezoLog.LogDebug(className, methodName, "requestData = null");
               }
             } else {
@@ -208,12 +208,12 @@ namespace Zalmezo.Mobile.Authentication {
             }
           } else {
             result.statusCode = HttpStatusCode.BadRequest;
-            result.message = "Code error";
+            result.message = ZalmezoConsts.ZalmezoError_CodeError;
             ZalmezoLog.LogDebug(className, methodName, "url = null");
           }
         } else {
           result.statusCode = HttpStatusCode.BadRequest;
-          result.message = "Code error";
+          result.message = ZalmezoConsts.ZalmezoError_CodeError;
           ZalmezoLog.LogDebug(className, methodName, "inputData = null");
         }
       } catch (Exception e) {
@@ -270,7 +270,7 @@ namespace Zalmezo.Mobile.Authentication {
                 }
               } else {
                 result.statusCode = HttpStatusCode.BadRequest;
-                result.message = "Code error";
+                result.message = ZalmezoConsts.ZalmezoError_CodeError;
                 ZalmezoLog.LogDebug(className, methodName, "requestData = null");
               }
             } else {
@@ -278,12 +278,12 @@ namespace Zalmezo.Mobile.Authentication {
             }
           } else {
             result.statusCode = HttpStatusCode.BadRequest;
-            result.message = "Code error";
+            result.message = ZalmezoConsts.ZalmezoError_CodeError;
             ZalmezoLog.LogDebug(className, methodName, "url = null");
           }
         } else {
           result.statusCode = HttpStatusCode.BadRequest;
-          result.message = "Code error";
+          result.message = ZalmezoConsts.ZalmezoError_CodeError;
           ZalmezoLog.LogDebug(className, methodName, "inputData = null");
         }
       } catch (Exception e) {

@@ -145,7 +145,7 @@ namespace Zalmezo.Mobile.Authorizations
                 {
                     object valueObject;
                     string valueString;
-                    if (additionalData.ContainsKey("Workflow") && additionalData.TryGetValue("Workflow", out valueObject))
+                    if (additionalData.ContainsKey(ZalmezoConsts.ZalmezoNotificationsAdditionalDataWorkflow) && additionalData.TryGetValue(ZalmezoConsts.ZalmezoNotificationsAdditionalDataWorkflow, out valueObject))
                     {
                         if (valueObject != null)
                         {
@@ -153,7 +153,7 @@ namespace Zalmezo.Mobile.Authorizations
                             workflow = valueString;
                         }
                     }
-                    if (additionalData.ContainsKey("RecordGuid") && additionalData.TryGetValue("RecordGuid", out valueObject))
+                    if (additionalData.ContainsKey(ZalmezoConsts.ZalmezoNotificationsAdditionalDataRecordGuid) && additionalData.TryGetValue(ZalmezoConsts.ZalmezoNotificationsAdditionalDataRecordGuid, out valueObject))
                     {
                         if (valueObject != null)
                         {

@@ -19,8 +19,8 @@ namespace Zalmezo.Mobile.Authorizations
         /// These ids are sent in the workflow URL and matched against Record.Actions, so they must
         /// equal the server's action ids.
         /// </summary>
-        private const int ApproveActionId = 2;
-        private const int RejectActionId = 3;
+        private const int ApproveActionId = (int)ZalmezoConsts.ZalmezoAuthorizationsWorkflowActions.Action_2_1_2_Authorize;
+        private const int RejectActionId = (int)ZalmezoConsts.ZalmezoAuthorizationsWorkflowActions.Action_3_1_3_Refuse;
 
         bool isRefreshing;
         ZalmezoAuthorizations record;
@@ -44,7 +44,7 @@ namespace Zalmezo.Mobile.Authorizations
             string methodName = $"{GetType().Name}.{ZalmezoUtils.GetActualAsyncMethodName(".ctor")}";
             ZalmezoLog.LogDebug(className, methodName, nameof(recordGuid), recordGuid);
 
-            getRecordUrl = ZalmezoUrlUtils.BuildUrlGetRecord(baseUrl, "Bon_Sic_DocumentiAutorizzazioni", recordGuid);
+            getRecordUrl = ZalmezoUrlUtils.BuildUrlGetRecord(baseUrl, ZalmezoConsts.ZalmezoController_Bon_Sic_DocumentiAutorizzazioni, recordGuid);
 
             // The page is its own binding source, so XAML paths such as Record.Titolo and
             // IsRefreshing resolve against these properties.
@@ -175,7 +175,7 @@ namespace Zalmezo.Mobile.Authorizations
                 // and that GetRecord could answer after this call and show the record as it was.
 
                 // The URL is rebuilt on each call because it includes the action id.
-                executeWorkflowUrl = ZalmezoUrlUtils.BuildUrlExecuteWorkflow(baseUrl, "Bon_Sic_DocumentiAutorizzazioni", actionId);
+                executeWorkflowUrl = ZalmezoUrlUtils.BuildUrlExecuteWorkflow(baseUrl, ZalmezoConsts.ZalmezoController_Bon_Sic_DocumentiAutorizzazioni, actionId);
 
                 if (!string.IsNullOrWhiteSpace(executeWorkflowUrl))
                 {

@@ -105,7 +105,7 @@ namespace Zalmezo.Mobile.Authorizations
 
             // All pages for this screen are posted to the same URL; the filter body decides which
             // rows come back.
-            pageUrl = ZalmezoUrlUtils.BuildUrlPage(baseUrl, "Bon_Sic_DocumentiAutorizzazioni");
+            pageUrl = ZalmezoUrlUtils.BuildUrlPage(baseUrl, ZalmezoConsts.ZalmezoController_Bon_Sic_DocumentiAutorizzazioni);
 
             listView.ItemSelected += ListView_OnItemSelected;
             listView.ItemAppearing += ListView_OnItemAppearing;
@@ -179,7 +179,7 @@ namespace Zalmezo.Mobile.Authorizations
                     zalmezoFilterParameters.orders.Add
                     (
                         nameof(ZalmezoAuthorizations.DataRichiesta),
-                        new ZalmezoOrder("DESC")
+                        new ZalmezoOrder(ZalmezoOrder.Desc)
                     );
 
                     // History omits the state filter and lists requests in every workflow state.
@@ -343,7 +343,7 @@ namespace Zalmezo.Mobile.Authorizations
             // loaded and 45 in total, row index 14 gives 15 + 5 = 20 >= 20, so the next page is
             // fetched. The refreshing flag stays raised until Page ends, so rows that appear
             // meanwhile request no further page.
-            if (!isRefreshing && (linesPerPage + 5) >= authorizations.Count && authorizations.Count < totalItems)
+            if (!isRefreshing && (linesPerPage + ZalmezoConsts.ZalmezoPaginationThreshold) >= authorizations.Count && authorizations.Count < totalItems)
             {
                 IsRefreshing = true;
                 currentPage = currentPage + 1;

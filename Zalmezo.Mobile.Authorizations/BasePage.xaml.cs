@@ -31,7 +31,7 @@ namespace Zalmezo.Mobile.Authorizations
 
         protected ZalmezoCallParameters zalmezoCallParameters = ZalmezoCallParameters.GetInstance();
         protected HttpClient httpClient = new HttpClient();
-        protected int? versionClient = 1;
+        protected int? versionClient = ZalmezoConsts.AppVersion;
         protected string baseUrl = BuildConfigurations.BaseUrl;
 
         public BasePage()
@@ -120,12 +120,12 @@ namespace Zalmezo.Mobile.Authorizations
                     {
                         result = true;
                     }
-                    else if (zalmezoAuthenticationOutputData.statusCode == (HttpStatusCode)1001)
+                    else if (zalmezoAuthenticationOutputData.statusCode == (HttpStatusCode)ZalmezoStatusCode.InvalidCredential)
                     {
                         ZalmezoLog.LogDebug(className, methodName, "Invalid credentials");
                         await Logout();
                     }
-                    else if (zalmezoAuthenticationOutputData.statusCode == (HttpStatusCode)1002)
+                    else if (zalmezoAuthenticationOutputData.statusCode == (HttpStatusCode)ZalmezoStatusCode.InternetOff)
                     {
                         ZalmezoLog.LogDebug(className, methodName, "Network missing");
                         await Logout();
@@ -199,10 +199,10 @@ namespace Zalmezo.Mobile.Authorizations
         /// </summary>
         protected void StartPagination()
         {
-            currentPage = 1;
-            itemsPerPage = 15;
-            totalItems = -1;
-            totalPages = -1;
+            currentPage = ZalmezoConsts.ZalmezoPaginationStartCurrentPage;
+            itemsPerPage = ZalmezoConsts.ZalmezoPaginationStartItemsPerPage;
+            totalItems = ZalmezoConsts.ZalmezoPaginationStartValue;
+            totalPages = ZalmezoConsts.ZalmezoPaginationStartValue;
         }
 
         protected void OneSignalGetDeviceId(string deviceId, string pushToken)

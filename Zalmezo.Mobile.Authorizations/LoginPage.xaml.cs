@@ -15,8 +15,8 @@ namespace Zalmezo.Mobile.Authorizations {
         /// Status codes outside the HTTP range, cast to HttpStatusCode so the authentication result
         /// can carry them in statusCode and be compared like real HTTP codes.
         /// </summary>
-        private const HttpStatusCode WebDavStatusCode_WRONGLOGINPASSWORD = (HttpStatusCode)1001;
-        private const HttpStatusCode WebDavStatusCode_NONETWORK = (HttpStatusCode)1002;
+        private const HttpStatusCode WebDavStatusCode_WRONGLOGINPASSWORD = (HttpStatusCode)ZalmezoStatusCode.InvalidCredential;
+        private const HttpStatusCode WebDavStatusCode_NONETWORK = (HttpStatusCode)ZalmezoStatusCode.InternetOff;
 
         public LoginPage() {
             InitializeComponent();

@@ -56,7 +56,7 @@ namespace Zalmezo.Mobile.Helper
 
         public static string GetDatabasePath()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zalmezo.Mobile.db");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ZalmezoConsts.ZalmezoDatabaseName);
         }
 
         public static string GetTypeName(Type type)

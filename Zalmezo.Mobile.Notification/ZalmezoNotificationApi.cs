@@ -47,10 +47,10 @@ namespace Zalmezo.Mobile.Notification
     {
         /// <summary>
         /// Not a real HTTP status. It is cast into HttpStatusCode so that "no network" can go back
-        /// through the same statusCode field; callers must compare against 1002, since the enum has
-        /// no name for it.
+        /// through the same statusCode field; callers compare against ZalmezoStatusCode.InternetOff
+        /// (1002), since HttpStatusCode has no name for it.
         /// </summary>
-        private const HttpStatusCode NoConnectionStatusCode = (HttpStatusCode)1002;
+        private const HttpStatusCode NoConnectionStatusCode = (HttpStatusCode)ZalmezoStatusCode.InternetOff;
 
         private readonly string className = ZalmezoUtils.GetTypeName(typeof(ZalmezoNotificationApi));
 
@@ -141,14 +141,14 @@ namespace Zalmezo.Mobile.Notification
                     else
                     {
                         result.statusCode = HttpStatusCode.BadRequest;
-                        result.message = "Code error";
+                        result.message = ZalmezoConsts.ZalmezoError_CodeError;
                         ZalmezoLog.LogDebug(className, methodName, "url = null");
                     }
                 }
                 else
                 {
                     result.statusCode = HttpStatusCode.BadRequest;
-                    result.message = "Code error";
+                    result.message = ZalmezoConsts.ZalmezoError_CodeError;
                     ZalmezoLog.LogDebug(className, methodName, "inputData = null");
                 }
             }
@@ -241,14 +241,14 @@ namespace Zalmezo.Mobile.Notification
                     else
                     {
                         result.statusCode = HttpStatusCode.BadRequest;
-                        result.message = "Code error";
+                        result.message = ZalmezoConsts.ZalmezoError_CodeError;
                         ZalmezoLog.LogDebug(className, methodName, "url = null");
                     }
                 }
                 else
                 {
                     result.statusCode = HttpStatusCode.BadRequest;
-                    result.message = "Code error";
+                    result.message = ZalmezoConsts.ZalmezoError_CodeError;
                     ZalmezoLog.LogDebug(className, methodName, "inputData = null");
                 }
             }
@@ -336,21 +336,21 @@ namespace Zalmezo.Mobile.Notification
                         else
                         {
                             result.statusCode = HttpStatusCode.BadRequest;
-                            result.message = "Code error";
+                            result.message = ZalmezoConsts.ZalmezoError_CodeError;
                             ZalmezoLog.LogDebug(className, methodName, "url = null");
                         }
                     }
                     else
                     {
                         result.statusCode = HttpStatusCode.BadRequest;
-                        result.message = "Code error";
+                        result.message = ZalmezoConsts.ZalmezoError_CodeError;
                         ZalmezoLog.LogDebug(className, methodName, "deviceGuid = null o pushNotificationGuid = null");
                     }
                 }
                 else
                 {
                     result.statusCode = HttpStatusCode.BadRequest;
-                    result.message = "Code error";
+                    result.message = ZalmezoConsts.ZalmezoError_CodeError;
                     ZalmezoLog.LogDebug(className, methodName, "inputData = null");
                 }
             }
@@ -433,21 +433,21 @@ namespace Zalmezo.Mobile.Notification
                         else
                         {
                             result.statusCode = HttpStatusCode.BadRequest;
-                            result.message = "Code error";
+                            result.message = ZalmezoConsts.ZalmezoError_CodeError;
                             ZalmezoLog.LogDebug(className, methodName, "url = null");
                         }
                     }
                     else
                     {
                         result.statusCode = HttpStatusCode.BadRequest;
-                        result.message = "Code error";
+                        result.message = ZalmezoConsts.ZalmezoError_CodeError;
                         ZalmezoLog.LogDebug(className, methodName, "deviceGuid = null o pushNotificationGuid = null");
                     }
                 }
                 else
                 {
                     result.statusCode = HttpStatusCode.BadRequest;
-                    result.message = "Code error";
+                    result.message = ZalmezoConsts.ZalmezoError_CodeError;
                     ZalmezoLog.LogDebug(className, methodName, "inputData = null");
                 }
             }
