@@ -243,7 +243,7 @@ namespace Zalmezo.Mobile.Authentication {
               ZalmezoLogout requestData = new ZalmezoLogout();
               requestData.refresh_token = callParameters.User.RefreshToken;
               if (requestData != null) {
-                HttpContent content = new StringContent(JsonConvert.SerializeObject(requestData).ToString(), Encoding.UTF8, "application/json");
+                HttpContent content = new StringContent(JsonConvert.SerializeObject(requestData), Encoding.UTF8, "application/json");
                 HttpRequestMessage httpRequestMessage = new HttpRequestMessage {
                   Method = HttpMethod.Post,
                   RequestUri = new Uri(url),

@@ -179,7 +179,7 @@ namespace Zalmezo.Mobile.Authorizations
 
                 if (!string.IsNullOrWhiteSpace(executeWorkflowUrl))
                 {
-                    StringContent stringContent = new StringContent(JsonConvert.SerializeObject(entity).ToString(), Encoding.UTF8, "application/json");
+                    StringContent stringContent = new StringContent(JsonConvert.SerializeObject(entity), Encoding.UTF8, "application/json");
 
                     // prepare your REST call passing an HTTP method and a resource to locate
                     HttpRequestMessage request = new HttpRequestMessage
@@ -269,7 +269,7 @@ namespace Zalmezo.Mobile.Authorizations
             {
                 // CommandParameter is bound to Record, so the entity posted is the record shown
                 // when the button was clicked.
-                if ((((SfButton)sender)).CommandParameter is ZalmezoAuthorizations obj)
+                if (((SfButton)sender).CommandParameter is ZalmezoAuthorizations obj)
                     await ExecuteWorkflow(obj, ApproveActionId, true);
             }
             catch (Exception)
@@ -281,7 +281,7 @@ namespace Zalmezo.Mobile.Authorizations
         {
             try
             {
-                if ((((SfButton)sender)).CommandParameter is ZalmezoAuthorizations obj)
+                if (((SfButton)sender).CommandParameter is ZalmezoAuthorizations obj)
                     await ExecuteWorkflow(obj, RejectActionId, true);
             }
             catch (Exception)

@@ -26,7 +26,7 @@ namespace Zalmezo.Mobile.Authorizations
         {
             get
             {                
-                return authorizations == null || authorizations.Count <= 0 ? true : false;
+                return authorizations == null || authorizations.Count <= 0;
             }
         }
 
@@ -34,7 +34,7 @@ namespace Zalmezo.Mobile.Authorizations
         {
             get
             {
-                return IsEmpty ? false : true;
+                return !IsEmpty;
             }
         }
 
@@ -90,7 +90,7 @@ namespace Zalmezo.Mobile.Authorizations
 
             className = ZalmezoUtils.GetTypeName(typeof(AuthorizationsPage));
             string methodName = $"{GetType().Name}.{ZalmezoUtils.GetActualAsyncMethodName(".ctor")}";
-            ZalmezoLog.LogDebug(className, methodName, $"{nameof(history)}", history);
+            ZalmezoLog.LogDebug(className, methodName, nameof(history), history);
 
             this.history = history;
 
@@ -193,11 +193,11 @@ namespace Zalmezo.Mobile.Authorizations
                         );
                     }
 
-                    ZalmezoLog.LogDebug(className, methodName, $"{nameof(zalmezoFilterParameters)}", zalmezoFilterParameters);
+                    ZalmezoLog.LogDebug(className, methodName, nameof(zalmezoFilterParameters), zalmezoFilterParameters);
 
                     if (zalmezoFilterParameters != null)
                     {
-                        StringContent content = new StringContent(JsonConvert.SerializeObject(zalmezoFilterParameters).ToString(), System.Text.Encoding.UTF8, "application/json");
+                        StringContent content = new StringContent(JsonConvert.SerializeObject(zalmezoFilterParameters), System.Text.Encoding.UTF8, "application/json");
 
                         HttpRequestMessage httpRequestMessage = new HttpRequestMessage
                         {
@@ -209,7 +209,7 @@ namespace Zalmezo.Mobile.Authorizations
                         Dictionary<string, string> headers = ZalmezoUtils.GetHeaders(versionClient);
 
                         // Only header names are logged, keeping header values out of the log.
-                        ZalmezoLog.LogDebug(className, methodName, $"{nameof(headers)}", headers?.Keys);
+                        ZalmezoLog.LogDebug(className, methodName, nameof(headers), headers?.Keys);
 
                         if ((headers != null) && (headers.Count > 0))
                         {
@@ -221,14 +221,14 @@ namespace Zalmezo.Mobile.Authorizations
 
                         HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
-                        ZalmezoLog.LogDebug(className, methodName, $"{nameof(httpResponseMessage)}", httpResponseMessage);
+                        ZalmezoLog.LogDebug(className, methodName, nameof(httpResponseMessage), httpResponseMessage);
 
                         if (httpResponseMessage.IsSuccessStatusCode)
                         {
                             var jsonContainer = await httpResponseMessage.Content.ReadAsStringAsync();
                             ZalmezoAuthorizationsPage zalmezoPage = JsonConvert.DeserializeObject<ZalmezoAuthorizationsPage>(jsonContainer);
 
-                            ZalmezoLog.LogDebug(className, methodName, $"{nameof(zalmezoPage)}", zalmezoPage);
+                            ZalmezoLog.LogDebug(className, methodName, nameof(zalmezoPage), zalmezoPage);
 
                             if (zalmezoPage != null)
                             {

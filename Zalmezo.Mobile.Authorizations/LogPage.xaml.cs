@@ -59,7 +59,7 @@ namespace Zalmezo.Mobile.Authorizations
                 // With nothing loaded no request is made and no alert is shown.
                 if (list != null && list.Count > 0)
                 {
-                    var content = new StringContent(JsonConvert.SerializeObject(list).ToString(), Encoding.UTF8, "application/json");
+                    var content = new StringContent(JsonConvert.SerializeObject(list), Encoding.UTF8, "application/json");
 
                     var request = new HttpRequestMessage()
                     {

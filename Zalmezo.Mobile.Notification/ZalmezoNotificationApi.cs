@@ -303,7 +303,7 @@ namespace Zalmezo.Mobile.Notification
                                     // always carries the device guid as userId.
                                     notifications[i].userId = deviceGuid.Value;
                                 }
-                                StringContent stringContent = new StringContent(JsonConvert.SerializeObject(notifications).ToString(), Encoding.UTF8, "application/json");
+                                StringContent stringContent = new StringContent(JsonConvert.SerializeObject(notifications), Encoding.UTF8, "application/json");
                                 HttpRequestMessage httpRequestMessage  = new HttpRequestMessage();
                                 httpRequestMessage.Method       = HttpMethod.Post;
                                 // A malformed URL throws here and is reported as 500 through the
@@ -403,7 +403,7 @@ namespace Zalmezo.Mobile.Notification
                                     // serialized into the body.
                                     notifications[i].userId = deviceGuid.Value;
                                 }
-                                StringContent stringContent = new StringContent(JsonConvert.SerializeObject(notifications).ToString(), Encoding.UTF8, "application/json");
+                                StringContent stringContent = new StringContent(JsonConvert.SerializeObject(notifications), Encoding.UTF8, "application/json");
                                 HttpRequestMessage httpRequestMessage  = new HttpRequestMessage();
                                 httpRequestMessage.Method       = HttpMethod.Post;
                                 httpRequestMessage.RequestUri   = new Uri(url);
