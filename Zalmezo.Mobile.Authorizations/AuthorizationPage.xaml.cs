@@ -269,8 +269,8 @@ namespace Zalmezo.Mobile.Authorizations
             {
                 // CommandParameter is bound to Record, so the entity posted is the record shown
                 // when the button was clicked.
-                if (((SfButton)sender).CommandParameter is ZalmezoAuthorizations obj)
-                    await ExecuteWorkflow(obj, ApproveActionId, true);
+                if (((SfButton)sender).CommandParameter is ZalmezoAuthorizations authorization)
+                    await ExecuteWorkflow(authorization, ApproveActionId, true);
             }
             catch (Exception)
             {
@@ -281,8 +281,8 @@ namespace Zalmezo.Mobile.Authorizations
         {
             try
             {
-                if (((SfButton)sender).CommandParameter is ZalmezoAuthorizations obj)
-                    await ExecuteWorkflow(obj, RejectActionId, true);
+                if (((SfButton)sender).CommandParameter is ZalmezoAuthorizations authorization)
+                    await ExecuteWorkflow(authorization, RejectActionId, true);
             }
             catch (Exception)
             {

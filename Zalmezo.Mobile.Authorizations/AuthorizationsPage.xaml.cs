@@ -325,25 +325,25 @@ namespace Zalmezo.Mobile.Authorizations
 
         private async void ListView_OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            if (e.SelectedItem is ZalmezoAuthorizations notification)
+            if (e.SelectedItem is ZalmezoAuthorizations authorization)
             {
                 // Selection is cleared so the same row can be tapped again to reopen its detail.
                 listView.SelectedItem = null;
-                await Navigation.PushAsync(new AuthorizationPage(notification.Kbs_Guid));
+                await Navigation.PushAsync(new AuthorizationPage(authorization.Kbs_Guid));
             }
         }
 
         private async void ListView_OnItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
             int index = e.ItemIndex;
-            int linesPerPage = index + 1;
+            int rowNumber = index + 1;
 
             // Next page is requested when the appearing row is within five of the last loaded row,
             // no refresh is running, and the server reports more items. For example, with 20 rows
             // loaded and 45 in total, row index 14 gives 15 + 5 = 20 >= 20, so the next page is
             // fetched. The refreshing flag stays raised until Page ends, so rows that appear
             // meanwhile request no further page.
-            if (!isRefreshing && (linesPerPage + ZalmezoConsts.ZalmezoPaginationThreshold) >= authorizations.Count && authorizations.Count < totalItems)
+            if (!isRefreshing && (rowNumber + ZalmezoConsts.ZalmezoPaginationThreshold) >= authorizations.Count && authorizations.Count < totalItems)
             {
                 IsRefreshing = true;
                 currentPage = currentPage + 1;

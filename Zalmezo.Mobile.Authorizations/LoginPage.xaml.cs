@@ -15,8 +15,8 @@ namespace Zalmezo.Mobile.Authorizations {
         /// Status codes outside the HTTP range, cast to HttpStatusCode so the authentication result
         /// can carry them in statusCode and be compared like real HTTP codes.
         /// </summary>
-        private const HttpStatusCode WebDavStatusCode_WRONGLOGINPASSWORD = (HttpStatusCode)ZalmezoStatusCode.InvalidCredential;
-        private const HttpStatusCode WebDavStatusCode_NONETWORK = (HttpStatusCode)ZalmezoStatusCode.InternetOff;
+        private const HttpStatusCode InvalidCredentialStatusCode = (HttpStatusCode)ZalmezoStatusCode.InvalidCredential;
+        private const HttpStatusCode NetworkMissingStatusCode = (HttpStatusCode)ZalmezoStatusCode.InternetOff;
 
         public LoginPage() {
             InitializeComponent();
@@ -70,11 +70,11 @@ namespace Zalmezo.Mobile.Authorizations {
                                 // catch logs it and the page stays on the login screen.
                                 await zalmezoNotificationApi.ZalmezoRegisterDevice(notificationInputData);
                                 GoToRootPage();
-                            } else if (authenticationOutputData.statusCode == WebDavStatusCode_WRONGLOGINPASSWORD) {
+                            } else if (authenticationOutputData.statusCode == InvalidCredentialStatusCode) {
                                 string message = AppResources.Authentication_InvalidCredentials;
                                 ZalmezoLog.LogDebug(className, methodName, message);
                                 ResourceManager.ShortAlert(message);
-                            } else if (authenticationOutputData.statusCode == WebDavStatusCode_NONETWORK) {
+                            } else if (authenticationOutputData.statusCode == NetworkMissingStatusCode) {
                                 string message = AppResources.Error_NetworkMissing;
                                 ZalmezoLog.LogDebug(className, methodName, message);
                                 ResourceManager.ShortAlert(message);

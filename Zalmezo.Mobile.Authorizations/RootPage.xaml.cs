@@ -118,10 +118,10 @@ namespace Zalmezo.Mobile.Authorizations
             List<ZalmezoNotification> inputNotifications = NotificationsUtils.ListNotificationsReceived;
             if (inputNotifications != null && inputNotifications.Count > 0)
             {
-                ZalmezoNotificationInputData inputNotificationClickedData = new ZalmezoNotificationInputData();
-                inputNotificationClickedData.baseUrl = BuildConfigurations.NotificationsUrl;
-                inputNotificationClickedData.notifications = inputNotifications;
-                ZalmezoNotificationOutputData zalmezoNotificationOutputNotificationData = await zalmezoNotificationApi.ZalmezoSetNotificationsDisplayed(inputNotificationClickedData);
+                ZalmezoNotificationInputData inputNotificationDisplayedData = new ZalmezoNotificationInputData();
+                inputNotificationDisplayedData.baseUrl = BuildConfigurations.NotificationsUrl;
+                inputNotificationDisplayedData.notifications = inputNotifications;
+                ZalmezoNotificationOutputData zalmezoNotificationOutputNotificationData = await zalmezoNotificationApi.ZalmezoSetNotificationsDisplayed(inputNotificationDisplayedData);
                 // On a null result or any non-OK status the list is kept, so the same
                 // notifications are sent again the next time the page appears.
                 if (zalmezoNotificationOutputNotificationData != null && zalmezoNotificationOutputNotificationData.statusCode == System.Net.HttpStatusCode.OK)

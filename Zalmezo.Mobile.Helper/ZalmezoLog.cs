@@ -308,12 +308,12 @@ namespace Zalmezo.Mobile.Helper
                 string fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "temp.txt");
 
                 // Create the file, or add to it.
-                using (StreamWriter ofilec = new StreamWriter(fileName, true))
+                using (StreamWriter writer = new StreamWriter(fileName, true))
                 {
-                    ofilec.WriteLine(log.LogDescription);
-                    ofilec.WriteLine(log.LogLevel.ToString());
-                    ofilec.WriteLine(log.LogDate.ToString());
-                    ofilec.WriteLine(log.SerializedJson);
+                    writer.WriteLine(log.LogDescription);
+                    writer.WriteLine(log.LogLevel.ToString());
+                    writer.WriteLine(log.LogDate.ToString());
+                    writer.WriteLine(log.SerializedJson);
                 }
             }
         }
