@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 using Zalmezo.Mobile.Helper;
 
@@ -84,11 +83,16 @@ namespace Zalmezo.Mobile.Tests
         {
             ZalmezoLogsService logs = new ZalmezoLogsService();
             logs.DeleteLogsAsync().Wait();
-            ZalmezoLog.LogStart("C", "start");
-            ZalmezoLog.LogDebug("C", "debug", "text");
-            ZalmezoLog.LogException("C", "failed", new InvalidOperationException("boom"));
-            ZalmezoLog.LogEnd("C", "end");
-            Thread.Sleep(500);
+            // On the main thread, as the app logs: Run returns once the async void inserts are done.
+            Phone.MainThread mainThread = new Phone.MainThread();
+            mainThread.Run(() =>
+            {
+                ZalmezoLog.LogStart("C", "start");
+                ZalmezoLog.LogDebug("C", "debug", "text");
+                ZalmezoLog.LogException("C", "failed", new InvalidOperationException("boom"));
+                ZalmezoLog.LogEnd("C", "end");
+            });
+            mainThread.Stop();
             var stored = logs.GetLogsAsync().Result;
             Assert.Equal(new[] { "Error in C - failed: boom" }, stored.Select(l => l.LogDescription));
         }
